@@ -21,7 +21,7 @@ namespace UnityEngine
         public readonly string Name;
         public readonly Keyboard Keyboard = new Keyboard();
         /// <summary>What the last OnGUI pass drew, one control a line.</summary>
-        public List<string> Screen = new List<string>();
+        public List<string> Screen { get; private set; } = new List<string>();
         /// <summary>Button labels clicked in the next OnGUI pass.</summary>
         public readonly List<string> Clicks = new List<string>();
         /// <summary>Becomes the value of the next editable text field drawn.</summary>
@@ -175,13 +175,13 @@ namespace UnityEngine
             copy.transform.localRotation = transform.localRotation;
             foreach (Component c in components.Skip(1))
             {
-                Component field = copy.Add(c.GetType(), false);
+                Component clone = copy.Add(c.GetType(), false);
                 for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                                  .Where(f => !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)))))
                     {
-                        f.SetValue(field, f.GetValue(c));
+                        f.SetValue(clone, f.GetValue(c));
                     }
                 }
             }
