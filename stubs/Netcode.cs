@@ -116,11 +116,6 @@ namespace Unity.Netcode
         {
             Copies = copies;
             copies.Add(this);
-            if (copies[0] != this)
-            {
-                List<NetworkVariableBase> server = copies[0].Variables(), mine = Variables();
-                for (int i = 0; i < server.Count; i++) server[i].CopyTo(mine[i]);
-            }
             OwnerClientId = owner;
             IsPlayerObject = isPlayer;
             IsSpawned = true;
