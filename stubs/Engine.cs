@@ -38,7 +38,9 @@ namespace UnityEngine
 
         public IEnumerable<GameObject> Objects => objects.Where(o => o.Active).ToList();
 
-        internal T Find<T>() => Objects.SelectMany(o => o.components).OfType<T>().FirstOrDefault();
+        internal IEnumerable<Component> Components => Objects.SelectMany(o => o.components);
+
+        internal T Find<T>() => Components.OfType<T>().FirstOrDefault();
 
         public static void Frame()
         {
@@ -53,13 +55,13 @@ namespace UnityEngine
         {
             Current = this;
             Time.deltaTime = Time.fixedDeltaTime = 0.02f;
-            var behaviours = Objects.SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
+            var behaviours = Components.OfType<MonoBehaviour>().ToList();
             foreach (MonoBehaviour b in behaviours.Where(started.Add).ToList())
             {
                 Call(b, "Start");
             }
             Each(behaviours, "FixedUpdate");
-            foreach (Rigidbody body in Objects.SelectMany(o => o.components).OfType<Rigidbody>())
+            foreach (Rigidbody body in Components.OfType<Rigidbody>())
             {
                 body.Step(Time.fixedDeltaTime);
             }
@@ -130,6 +132,8 @@ namespace UnityEngine
         /// <summary>This object and all below it.</summary>
         internal IEnumerable<GameObject> Tree => transform.children.SelectMany(c => c.gameObject.Tree).Prepend(this);
 
+        internal IEnumerable<Component> TreeComponents => Tree.SelectMany(o => o.components);
+
         public static GameObject Find(string name) => World.Current?.Objects.FirstOrDefault(o => o.name == name);
 
         public void SetActive(bool value) => activeSelf = value;
@@ -160,7 +164,7 @@ namespace UnityEngine
         internal static GameObject Instantiate(GameObject original)
         {
             GameObject copy = original.CloneTree(null);
-            foreach (MonoBehaviour b in copy.Tree.SelectMany(o => o.components).OfType<MonoBehaviour>().ToList())
+            foreach (MonoBehaviour b in copy.TreeComponents.OfType<MonoBehaviour>().ToList())
             {
                 World.Call(b, "Awake");
             }

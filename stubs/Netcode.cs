@@ -103,7 +103,7 @@ namespace Unity.Netcode
         internal NetworkManager Manager => World.Find<NetworkManager>();
 
         internal NetworkBehaviour[] Behaviours() =>
-            gameObject.Tree.SelectMany(o => o.components).OfType<NetworkBehaviour>().ToArray();
+            gameObject.TreeComponents.OfType<NetworkBehaviour>().ToArray();
 
         internal List<NetworkVariableBase> Variables() => Behaviours().SelectMany(b => b.GetType()
                 .GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
@@ -160,8 +160,8 @@ namespace Unity.Netcode
 
         RelayServerData Relay => GetComponent<UnityTransport>().Relay;
 
-        List<NetworkObject> SceneObjects() => gameObject.world.Objects
-            .SelectMany(o => o.components).OfType<NetworkObject>().Where(n => !n.IsSpawned).ToList();
+        List<NetworkObject> SceneObjects() =>
+            gameObject.world.Components.OfType<NetworkObject>().Where(n => !n.IsSpawned).ToList();
 
         public bool StartHost()
         {

@@ -4,18 +4,10 @@ using Xunit;
 
 public class MovementTests
 {
-    static World[] Joined(string player, int players)
-    {
-        World[] worlds = Scene.Build(player, players);
-        string code = Play.Host(worlds[0]);
-        for (int i = 1; i < players; i++) Play.Join(worlds[i], code);
-        return worlds;
-    }
-
     [Fact]
     public void CapsuleIsPushedByTheServerFromItsOwnersKeysOnly()
     {
-        World[] worlds = Joined("capsule", 2);
+        World[] worlds = Play.Joined("capsule", 2);
         var onHost = Play.PlayerOf(worlds[0], 1).GetComponent<Rigidbody>();
         var onClient = Play.PlayerOf(worlds[1], 1).GetComponent<Rigidbody>();
 
@@ -40,7 +32,7 @@ public class MovementTests
     [Fact]
     public void AvatarIsMovedByItsOwnerAndAnimatedInEveryWorld()
     {
-        World[] worlds = Joined("avatar", 2);
+        World[] worlds = Play.Joined("avatar", 2);
         GameObject mine = Play.PlayerOf(worlds[1], 1), onHost = Play.PlayerOf(worlds[0], 1);
         Animator hostAnimator = onHost.GetComponent<PlayerAvatar>().GetComponentInChildren<Animator>();
         Play.Frames(60);
@@ -70,7 +62,7 @@ public class MovementTests
     [Fact]
     public void TreadPushesTheChassisOnlyForItsSeatedPilot()
     {
-        World[] worlds = Joined("capsule", 3);
+        World[] worlds = Play.Joined("capsule", 3);
         var chassis = Play.Get<Rigidbody>(worlds[0], "Bot");
         Play.Click(worlds[1], "Claim");
         World.Frame();

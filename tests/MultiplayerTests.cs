@@ -43,10 +43,7 @@ public class MultiplayerTests
     [Fact]
     public void SeatsAreClaimedLeftFirstSharedByAllAndFreedOnLeaveAndDisconnect()
     {
-        World[] worlds = Scene.Build("capsule");
-        string code = Play.Host(worlds[0]);
-        Play.Join(worlds[1], code);
-        Play.Join(worlds[2], code);
+        World[] worlds = Play.Joined("capsule", 3);
 
         Play.Click(worlds[1], "Claim");
         Play.Click(worlds[0], "Claim");

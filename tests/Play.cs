@@ -35,6 +35,15 @@ static class Play
         World.Frame();
     }
 
+    /// <summary>Worlds built by the example's scene, the first hosting and the rest joined to it.</summary>
+    public static World[] Joined(string player, int players)
+    {
+        World[] worlds = Scene.Build(player, players);
+        string code = Host(worlds[0]);
+        for (int i = 1; i < players; i++) Join(worlds[i], code);
+        return worlds;
+    }
+
     public static T Get<T>(World world, string name)
     {
         World.Current = world;
