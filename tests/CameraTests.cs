@@ -44,7 +44,9 @@ public class CameraTests
         Play.Frames(3);
         Assert.Null(camera.target);
         var late = new GameObject("Bot");
+        before = camera.transform.rotation;
         World.Frame();
         Assert.Same(late.transform, camera.target);
+        Assert.InRange(Quaternion.Angle(before, camera.transform.rotation), 0.1f, 180f * 0.02f + 0.01f);
     }
 }

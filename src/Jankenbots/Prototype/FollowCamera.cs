@@ -77,6 +77,9 @@ namespace Jankenbots.Prototype
                 {
                     return;
                 }
+                // Found late: seed the rotation state from the camera's current view, so RotateTowards
+                // never starts from an all-zero rotation.
+                _currentLookRotation = transform.rotation;
             }
 
             // 1) Position: smooth follow of (target + FIXED WORLD offset).
