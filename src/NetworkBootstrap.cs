@@ -9,7 +9,7 @@ using Unity.Services.Relay.Models;
 using UnityEngine;
 
 /// <summary>
-/// Minimal Relay connectivity harness for M1.
+/// Minimal Relay connectivity harness.
 ///
 /// Self-contained: one component, IMGUI buttons, Relay config in serialized fields, logs join code
 /// and errors.
